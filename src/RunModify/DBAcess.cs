@@ -17,7 +17,7 @@ namespace RunModify
         public static SqlTransaction  SqlTrans;
         private static string query = "" ;
 
-        private static string ServeFile = System .Windows .Forms .Application.StartupPath +"\\ServerName.txt";
+        private static string ServeFile = System.IO.Path.Combine(System .Windows .Forms .Application.StartupPath, "ServerName.txt");
         private static string[] ServerInfo;
         public static string ServerName = "";
         public static string DatabaseName = "";
@@ -26,6 +26,19 @@ namespace RunModify
         public static bool IsAdmin = false;
         public static string ConnectionString = @"Data Source=203.0.113.10;Initial Catalog=LicenceDB;User ID=<db-user>;Password=<db-password>";
         #endregion
+
+        static DBAcess()
+        {
+            if (System.IO.File.Exists(ServeFile))
+            {
+                ServerInfo = System.IO.File.ReadAllLines(ServeFile);
+                ServerName = ServerInfo[0];
+                DatabaseName = ServerInfo[1];
+                UserID = ServerInfo[2];
+                Password = ServerInfo[3];
+                ConnectionString = "Data Source=" + ServerName + ";Initial Catalog=" + DatabaseName + ";User ID=" + UserID + ";Password=" + Password;
+            }
+        }
 
         public static string ExecuteonSaclerDB(string Query)
         {
