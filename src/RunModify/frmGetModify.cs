@@ -76,7 +76,7 @@ namespace RunModify
         { 
             bool resault = false;
            
-            string Url = Application.StartupPath + @"\LastModify.exe";
+            string Url = System.IO.Path.Combine(Application.StartupPath, "LastModify.exe");
             if (System.IO.File.Exists(Url))
             {
                 System.IO.File.Delete(Url);
@@ -84,7 +84,7 @@ namespace RunModify
 
             DataTable dt = new DataTable();
 
-            string Sql = "SELECT top 1  Id,UpdateLink,Updatetype   FROM [dbo].[RocketUpdateVer] order by Id desc ";
+            string Sql = "SELECT top 1  UpdateFile,Id,UpdateLink,Updatetype   FROM [dbo].[RocketUpdateVer] order by Id desc ";
             dt = DBAcess.ReturnDatatable(Sql);
             if (dt.Rows.Count>0)
             {
@@ -116,7 +116,7 @@ namespace RunModify
         {
             bool resault = false;
             
-            string Url = Application.StartupPath + @"\LastModify.exe";
+            string Url = System.IO.Path.Combine(Application.StartupPath, "LastModify.exe");
             if (System.IO.File.Exists(Url))
             {
                 System.Diagnostics.Process.Start(Url);
@@ -131,7 +131,7 @@ namespace RunModify
         {
             bool resault = false;
 
-            string Url = Application.StartupPath + @"\Rocket Cashier.exe";
+            string Url = System.IO.Path.Combine(Application.StartupPath, "Rocket Cashier.exe");
             if (System.IO.File.Exists(Url))
             {
                 System.Diagnostics.Process.Start(Url);

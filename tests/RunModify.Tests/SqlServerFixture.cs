@@ -18,13 +18,19 @@ namespace RunModify.Tests
 
         public SqlServerFixture()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            Port = FreePort();
             Server = Process.Start(new ProcessStartInfo("dotnet", "stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll " + Port + " :memory: src/RunModify/RocketUpdateVer.sql") { WorkingDirectory = Root, UseShellExecute = false, RedirectStandardOutput = true });
             Server.StandardOutput.ReadLine();
             DBAcess.ConnectionString = "Data Source=127.0.0.1," + Port + ";Initial Catalog=LicenceDB;User ID=sa;Password=sa";
+        }
+
+        public static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         public void Dispose()
