@@ -154,10 +154,11 @@ namespace SqlServer
                 r.ReadByte();
                 parms.Add(new KeyValuePair<string, object>(parm, ReadValue(r)));
             }
+            string body;
             if (name == "sp_executesql")
                 Execute((string)parms[0].Value, parms.Skip(2).ToList(), w, true);
-            else if (Procedures.ContainsKey(Unqualify(name)))
-                Execute(Procedures[Unqualify(name)], parms, w, true);
+            else if (Procedures.TryGetValue(Unqualify(name).Trim('[', ']'), out body))
+                Execute(body, parms, w, true);
             else
                 throw new Exception("Could not find stored procedure '" + name + "'.");
         }
