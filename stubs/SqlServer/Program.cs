@@ -220,17 +220,19 @@ namespace SqlServer
             Match top = Regex.Match(sql, @"\bTOP\s*\(?\s*(\d+)\s*\)?", RegexOptions.IgnoreCase);
             if (top.Success)
                 sql = sql.Remove(top.Index, top.Length).TrimEnd().TrimEnd(';') + " LIMIT " + top.Groups[1].Value;
-            SqliteCommand command = new SqliteCommand(sql, Db);
-            foreach (KeyValuePair<string, object> parm in parms)
-                command.Parameters.AddWithValue(parm.Key, parm.Value);
-            using (SqliteDataReader reader = command.ExecuteReader())
+            using (SqliteCommand command = new SqliteCommand(sql, Db))
             {
-                do
+                foreach (KeyValuePair<string, object> parm in parms)
+                    command.Parameters.AddWithValue(parm.Key, parm.Value);
+                using (SqliteDataReader reader = command.ExecuteReader())
                 {
-                    if (reader.FieldCount > 0)
-                        Rows(reader, w, rpc);
-                } while (reader.NextResult());
-                Done(w, rpc ? 0xFE : 0xFD, reader.RecordsAffected >= 0 ? 0x10 : 0, 0, reader.RecordsAffected);
+                    do
+                    {
+                        if (reader.FieldCount > 0)
+                            Rows(reader, w, rpc);
+                    } while (reader.NextResult());
+                    Done(w, rpc ? 0xFE : 0xFD, reader.RecordsAffected >= 0 ? 0x10 : 0, 0, reader.RecordsAffected);
+                }
             }
         }
 
