@@ -175,9 +175,9 @@ namespace RunModify
                         }
                         returnlist1.Add(obj);
                     }
-                    DR.Close();
-                    Con.Close();
                 }
+                DR.Close();
+                Con.Close();
             }
             catch (Exception c)
             {

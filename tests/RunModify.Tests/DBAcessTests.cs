@@ -42,6 +42,11 @@ namespace RunModify.Tests
             var items = DBAcess.Returnlist<Item>("SELECT Id, Name, Price FROM Items WHERE isdeleted = 0");
             Assert.Equal("Coffee", items[1].Name);
             Assert.Equal(2.5, items[0].Price);
+            string connectionString = DBAcess.ConnectionString;
+            DBAcess.ConnectionString += ";Max Pool Size=1;Connect Timeout=2";
+            Assert.Empty(DBAcess.Returnlist<Item>("SELECT Id FROM Items WHERE Id = 9"));
+            Assert.Equal("3", DBAcess.ExecuteonSaclerDB("SELECT COUNT(*) FROM Items"));
+            DBAcess.ConnectionString = connectionString;
         }
 
         [Fact]
