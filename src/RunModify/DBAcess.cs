@@ -193,7 +193,6 @@ namespace RunModify
             DataTable Result = new DataTable();
             try
             {
-                Result = new DataTable();
                 SqlDataAdapter com = new SqlDataAdapter(Query, Con);
                 if (Con.State == ConnectionState.Open)
                     Con.Close();
@@ -215,7 +214,6 @@ namespace RunModify
             DataTable Result = new DataTable();
             try
             {
-                Result = new DataTable();
                 SqlDataAdapter com = new SqlDataAdapter(Query, Con);
 
                 if (parm != null)
@@ -239,7 +237,6 @@ namespace RunModify
             int ReturnNum = -1;
             SqlConnection Con = new SqlConnection();
             Con.ConnectionString = ConnectionString;
-            DataTable KSHShortageReturnFill = new DataTable();
             try
             {
                 SqlCommand Command = new SqlCommand();
@@ -267,7 +264,6 @@ namespace RunModify
             DataTable dt = new DataTable();
             cbo.Items.Clear();
             query = "Select  " + col + " from " + table + " where isdeleted = 0 ";
-            dt = new DataTable();
             dt = DBAcess.ReturnDatatable(query);
             if (dt.Rows.Count > 0)
                 foreach (DataRow dr in dt.Rows)
@@ -278,7 +274,6 @@ namespace RunModify
             DataTable dt = new DataTable();
             cbo.Items.Clear();
             query = "Select  " + col + " from " + table + " where isdeleted = 0 " + Condition;
-            dt = new DataTable();
             dt = DBAcess.ReturnDatatable(query);
             if (dt.Rows.Count > 0)
                 foreach (DataRow dr in dt.Rows)
@@ -344,7 +339,6 @@ namespace RunModify
             DataTable Result = new DataTable();
             try
             {
-                Result = new DataTable();
                 SqlCommand com = new SqlCommand(sp);
                 com.CommandType = CommandType.StoredProcedure;
                 if (parms != null)
@@ -422,10 +416,8 @@ namespace RunModify
         {
             SqlConnection Con = new SqlConnection();
             Con.ConnectionString = ConnectionString;
-            DataTable Result = new DataTable();
             try
             {
-                Result = new DataTable();
                 SqlCommand com = new SqlCommand(sp);
                 com.CommandType = CommandType.StoredProcedure;
                 if (parms != null)
@@ -471,7 +463,6 @@ namespace RunModify
             int ReturnNum = -1;
             SqlConnection Con = new SqlConnection();
             Con.ConnectionString = ConnectionString;
-            DataTable KSHShortageReturnFill = new DataTable();
             try
             {
                 SqlCommand Command = new SqlCommand();
