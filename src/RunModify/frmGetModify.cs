@@ -23,7 +23,6 @@ namespace RunModify
             {
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
                 string fileName = System.IO.Path.GetFileName(new Uri(url).AbsolutePath);
                 using (var client = new WebClient())
                 {
